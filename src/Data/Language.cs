@@ -1,0 +1,11 @@
+namespace wellevia.Data
+{
+    /// <summary>
+    /// Display name paired with a language code.
+    /// </summary>
+    public class Language
+    {
+        public string Name { get; set; }
+        public string Code { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace wellevia.Enums
+{
+    public enum ConfirmationType
+    {
+        /// <summary>
+        /// Asks before closing with unsaved changes.
+        /// </summary>
+        ExitWithoutSave
+    }
+}

@@ -1,5 +1,6 @@
 using wellevia.Data;
 using wellevia.Events;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 
@@ -28,6 +29,11 @@ namespace wellevia.Interfaces
         bool IsCanceled { get; set; }
 
         ObservableCollection<TranslationItem> TranslationItems { get; }
+
+        /// <summary>
+        /// Language codes the online translation accepts.
+        /// </summary>
+        List<string> SupportedLanguageCodes { get; }
             
         /// <summary>
         /// Result reports whether the translation finished.

@@ -24,7 +24,7 @@ namespace wellevia.Services
 		private readonly HttpClient _httpClient;
 		private bool _connectionError;
 
-		internal List<string> SupportedLanguageCodes { get; } = new List<string>()
+		public List<string> SupportedLanguageCodes { get; } = new List<string>()
 		{
 			"en",
 			"hy",
@@ -82,9 +82,9 @@ namespace wellevia.Services
 
 		}
 		public string SourceTranslationFile { get; set; }
-		public string SourceLanguageCode { get; set; }
+		public string SourceLanguageCode { get => _dataService.Data.Settings.SourceLanguageCode; set => _dataService.Data.Settings.SourceLanguageCode = value; }
 		public string TargetTranslationFile { get; set; }
-		public string TargetLanguageCode { get; set; }
+		public string TargetLanguageCode { get => _dataService.Data.Settings.TargetLanguageCode; set => _dataService.Data.Settings.TargetLanguageCode = value; }
 		public bool IsCanceled { get; set; }
 		public ObservableCollection<TranslationItem> TranslationItems { get; private set; }
 
@@ -168,8 +168,6 @@ namespace wellevia.Services
 					_log.Info($"Target file '{e.TargetFile}' does not exist. It will be created.");
 				}
 
-				// The codes are stored on the service, yet Translate() reads its languages from
-				// the settings.
 				if (SupportedLanguageCodes.Contains(e.SourceCode))
 				{
 					SourceLanguageCode = e.SourceCode;

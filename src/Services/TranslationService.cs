@@ -32,7 +32,7 @@ namespace wellevia.Services
 			{
 				_dictionary = new Dictionary<string, string>();
 				AddDefaultItems();
-				var filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"lang\" + _languageCode + ".ini");
+				var filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "lang", _languageCode + ".ini");
 				if (File.Exists(filePath))
 				{
 					using (StreamReader reader = new StreamReader(filePath))

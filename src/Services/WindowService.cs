@@ -23,6 +23,7 @@ internal class WindowService
     private readonly ITranslateService _translateService;
     private Window _mainView = null;
     private IViewModel _mainViewModel;
+    private bool _exitConfirmed;
 
     internal WindowService(ILogger log, IEventAggregator eventAggregator, IDataService dataService, IDialogService dialogService, IUtilsService utilsService, IRsaService rsaService, IUpdateService updateService, ITranslateService translateService)
     {
@@ -39,6 +40,7 @@ internal class WindowService
         _eventAggregator.Subscribe<AccentColorChanged>(OnAccentColorChanged);
         _eventAggregator.Subscribe<ThemeChanged>(OnThemeChanged);
         _eventAggregator.Subscribe<SetRenderingModeEvent>(OnSetRenderingModeEvent);
+        _eventAggregator.Subscribe<ModalCloseEvent>(OnModalCloseEvent);
     }
 
     private void OnShowMainViewEvent(object e)
@@ -72,6 +74,14 @@ internal class WindowService
 
             _mainView.Closing += (s, a) =>
             {
+                // Unsaved changes are confirmed first; a yes closes the window again.
+                if (!_exitConfirmed && ((MainViewModel)_mainViewModel).HasUnsavedChanges)
+                {
+                    a.Cancel = true;
+                    _eventAggregator.Publish(new ModalOpenEvent(new MessageViewModel(_eventAggregator, ConfirmationType.ExitWithoutSave)));
+                    return;
+                }
+
                 if (_dataService.Data.Settings.Position == null)
                     _dataService.Data.Settings.Position = new Position();
 
@@ -96,6 +106,15 @@ internal class WindowService
         if (_mainView.WindowState == WindowState.Minimized)
             _mainView.WindowState = WindowState.Normal;
         _mainView.Focus();
+    }
+
+    private void OnModalCloseEvent(ModalCloseEvent e)
+    {
+        if (e.ViewModel is MessageViewModel { ConfirmationType: ConfirmationType.ExitWithoutSave } && e.Result)
+        {
+            _exitConfirmed = true;
+            _mainView?.Close();
+        }
     }
 
     private void OnAccentColorChanged(AccentColorChanged accentColorChanged)

@@ -1,0 +1,9 @@
+namespace wellevia.ViewModels
+{
+    /// <summary>
+    /// A view model that a view is bound to.
+    /// </summary>
+    internal interface IViewModel
+    {
+    }
+}

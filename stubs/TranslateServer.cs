@@ -11,7 +11,7 @@ namespace wellevia.Stubs
     internal class TranslateServer : HttpMessageHandler
     {
         /// <summary>
-        /// Every q received, in order.
+        /// Every q received, in order, also while offline.
         /// </summary>
         internal List<string> Queries { get; } = [];
 
@@ -22,10 +22,6 @@ namespace wellevia.Stubs
 
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
-            if (Offline)
-            {
-                throw new HttpRequestException("No connection");
-            }
             if (request.Method != HttpMethod.Get || request.RequestUri!.AbsolutePath != "/translate_a/single")
             {
                 return Task.FromResult(new HttpResponseMessage(HttpStatusCode.NotFound));
@@ -33,6 +29,10 @@ namespace wellevia.Stubs
             var query = HttpUtility.ParseQueryString(request.RequestUri.Query);
             var q = query["q"] ?? string.Empty;
             Queries.Add(q);
+            if (Offline)
+            {
+                throw new HttpRequestException("No connection");
+            }
             var sentences = Regex.Matches(q, @"[^.!?]+[.!?]*\s*").Select(x => x.Value);
             var segments = sentences.Select(x => $"{{\"trans\":{JsonSerializer.Serialize($"[{query["tl"]}] {x}")},\"orig\":{JsonSerializer.Serialize(x)},\"backend\":1}}");
             var json = $"{{\"sentences\":[{string.Join(",", segments)}],\"src\":{JsonSerializer.Serialize(query["sl"])}}}";

@@ -220,14 +220,14 @@ namespace wellevia.ViewModels
         /// <summary>
         /// Tells the view that the files, languages and rows may all have changed.
         /// </summary>
-        private void Refresh(bool hasChanges = false)
+        private void Refresh()
         {
             OnPropertyChanged(nameof(SourceFile));
             OnPropertyChanged(nameof(TargetFile));
             OnPropertyChanged(nameof(SourceLanguageCode));
             OnPropertyChanged(nameof(TargetLanguageCode));
             OnPropertyChanged(nameof(Items));
-            HasChanges = hasChanges;
+            HasChanges = false;
         }
 
         private void OnTranslationItemsChanged(object? sender, NotifyCollectionChangedEventArgs e)

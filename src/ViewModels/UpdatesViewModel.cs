@@ -80,7 +80,7 @@ namespace wellevia.ViewModels
             {
                 _log.Error("Could not download updates", ex);
             }
-            _eventAggregator.Publish(new SetBusyStateEvent(false));
+            // Listing again ends the busy state.
             await CheckForUpdates();
             if (restart)
             {

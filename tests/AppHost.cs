@@ -10,7 +10,7 @@ using Xunit;
 namespace wellevia.Tests
 {
     /// <summary>
-    /// bttool.xml, lang/ and TranslationService's language are shared by the whole run.
+    /// The program folder and TranslationService's language are shared by the whole run.
     /// </summary>
     [CollectionDefinition("Shared")]
     public class SharedCollection
@@ -26,6 +26,8 @@ namespace wellevia.Tests
         internal AppHost(Func<string, HttpMessageHandler>? vendor = null)
         {
             Folder = Directory.CreateTempSubdirectory("bttool").FullName;
+            // The program's folder, where bttool.xml and lang/ are read, is this folder too.
+            AppContext.SetData("APP_CONTEXT_BASE_DIRECTORY", Folder + Path.DirectorySeparatorChar);
             Log = new Logger(Path.Combine(Folder, "bttool.log"), 42);
             Events = new EventAggregator();
             Events.Subscribe<object>(Published.Add);
@@ -103,6 +105,7 @@ namespace wellevia.Tests
 
         public void Dispose()
         {
+            AppContext.SetData("APP_CONTEXT_BASE_DIRECTORY", null);
             Directory.Delete(Folder, true);
         }
     }

@@ -10,30 +10,26 @@ namespace wellevia.Tests
     [Collection("Shared")]
     public class SettingsTests
     {
-        private static readonly string LangFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "lang");
-
         /// <summary>
-        /// Runs the test with lang/de-DE.ini in the program folder, and removes it after.
+        /// Runs the test with lang/de-DE.ini in the program folder, and English again after.
         /// </summary>
-        private static void WithGermanFile(Action test)
+        private static void WithGermanFile(Action<AppHost> test)
         {
-            Directory.CreateDirectory(LangFolder);
-            File.WriteAllText(Path.Combine(LangFolder, "de-DE.ini"), "; 1.0.0\nLanguageName=Deutsch\nLanguageCode=de-DE\nTranslate = Übersetzen\n;Save=Sichern\nUnknown=Unbekannt\nOpen=\nAdd=Neu=Zeile\n");
+            using var host = new AppHost();
+            host.WriteFile("lang/de-DE.ini", "; 1.0.0\nLanguageName=Deutsch\nLanguageCode=de-DE\nTranslate = Übersetzen\n;Save=Sichern\nUnknown=Unbekannt\nOpen=\nAdd=Neu=Zeile\n");
             try
             {
-                test();
+                test(host);
             }
             finally
             {
                 TranslationService.LanguageCode = "en-US";
-                Directory.Delete(LangFolder, true);
             }
         }
 
         [Fact]
-        public void ChosenLanguageGivesTheTextsOfItsFileAndEnglishGivesTheDefaults() => WithGermanFile(() =>
+        public void ChosenLanguageGivesTheTextsOfItsFileAndEnglishGivesTheDefaults() => WithGermanFile(host =>
         {
-            using var host = new AppHost();
             var page = host.Page<SettingsViewModel>(TabType.Settings);
             Assert.Equal(["English", "Deutsch"], page.Languages.Select(x => x.Name));
 
@@ -46,7 +42,7 @@ namespace wellevia.Tests
         });
 
         [Fact]
-        public void LanguageFilesReplaceOnlyKnownKeysWithTextFromLinesWithOneEqualsSign() => WithGermanFile(() =>
+        public void LanguageFilesReplaceOnlyKnownKeysWithTextFromLinesWithOneEqualsSign() => WithGermanFile(_ =>
         {
             TranslationService.LanguageCode = "de-DE";
 

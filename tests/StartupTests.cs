@@ -44,27 +44,20 @@ namespace wellevia.Tests
         public void SettingsAreSavedAndLoadedAgainAndABrokenFileGivesTheDefaults()
         {
             using var host = new AppHost();
-            try
-            {
-                host.Data.Data.Settings.FontSize = 20;
-                host.Data.Data.Settings.Sections = "101";
-                host.Events.Publish(new SaveDataEvent());
+            host.Data.Data.Settings.FontSize = 20;
+            host.Data.Data.Settings.Sections = "101";
+            host.Events.Publish(new SaveDataEvent());
 
-                var events = new EventAggregator();
-                var loaded = new DataService(host.Log, events);
-                events.Publish(new LoadDataEvent());
-                Assert.Equal(20, loaded.Data.Settings.FontSize);
-                Assert.Equal("101", loaded.Data.Settings.Sections);
+            var events = new EventAggregator();
+            var loaded = new DataService(host.Log, events);
+            events.Publish(new LoadDataEvent());
+            Assert.Equal(20, loaded.Data.Settings.FontSize);
+            Assert.Equal("101", loaded.Data.Settings.Sections);
 
-                File.WriteAllText(host.Data.ConfigFilePath, "<bttool><Settings>");
-                var broken = new DataService(host.Log, events);
-                events.Publish(new LoadDataEvent());
-                Assert.Equal(12, broken.Data.Settings.FontSize);
-            }
-            finally
-            {
-                File.Delete(host.Data.ConfigFilePath);
-            }
+            File.WriteAllText(host.Data.ConfigFilePath, "<bttool><Settings>");
+            var broken = new DataService(host.Log, events);
+            events.Publish(new LoadDataEvent());
+            Assert.Equal(12, broken.Data.Settings.FontSize);
         }
 
         [Fact]

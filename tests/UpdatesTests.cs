@@ -44,12 +44,14 @@ namespace wellevia.Tests
             Assert.True(page.NewVersionAvailable);
 
             page.Items[0].IsSelected = false;
+            page.Items[2].IsSelected = true;
             await host.UntilIdle(() => page.DownloadCommand.Execute(null));
             await StartupTests.WaitUntil(() => page.Items.Count == 4 && !page.Items[3].IsSelected);
 
             Assert.Equal("; 1.3.0\nLanguageName=Français", File.ReadAllText(Path.Combine(host.Folder, "lang", "fr-FR.ini")));
-            Assert.False(File.Exists(Path.Combine(host.Folder, "lang", "de-DE.ini")));
+            Assert.Equal("; 1.2.0\nLanguageName=Deutsch", File.ReadAllText(Path.Combine(host.Folder, "lang", "de-DE.ini")));
             Assert.False(File.Exists(Path.Combine(host.Folder, "bttool.exe")));
+            Assert.Equal(["Deutsch", "English", "Français"], host.Page<SettingsViewModel>(TabType.Settings).Languages.Select(x => x.Name).Order());
         }
 
         [Fact]

@@ -19,6 +19,7 @@ namespace wellevia.ViewModels
         private readonly IEventAggregator _eventAggregator;
         private readonly IDataService _dataService;
         private readonly TranslationViewModel _translationViewModel;
+        private readonly SettingsViewModel _settingsViewModel;
         private readonly Dictionary<TabType, IViewModel> _pages;
         private TabData? _selectedTab;
         private string _titlebarMessage = string.Empty;
@@ -29,10 +30,11 @@ namespace wellevia.ViewModels
             _eventAggregator = eventAggregator;
             _dataService = dataService;
             _translationViewModel = new TranslationViewModel(eventAggregator, dataService, dialogService, translateService);
+            _settingsViewModel = new SettingsViewModel(log, eventAggregator, dataService);
             _pages = new Dictionary<TabType, IViewModel>
             {
                 { TabType.Translation, _translationViewModel },
-                { TabType.Settings, new SettingsViewModel(log, eventAggregator, dataService) },
+                { TabType.Settings, _settingsViewModel },
                 { TabType.Updates, new UpdatesViewModel(log, eventAggregator, utilsService, updateService) },
                 { TabType.About, new AboutViewModel(eventAggregator, dataService, utilsService, rsaService, updateService) }
             };
@@ -66,6 +68,10 @@ namespace wellevia.ViewModels
                 }
                 _selectedTab = value;
                 _selectedTab.IsSelected = true;
+                if (value.Type == TabType.Settings)
+                {
+                    _settingsViewModel.ReadLanguages();
+                }
                 OnPropertyChanged(nameof(SelectedTab));
                 OnPropertyChanged(nameof(CurrentPage));
             }

@@ -27,17 +27,7 @@ namespace wellevia.ViewModels
             _eventAggregator = eventAggregator;
             DataService = dataService;
 
-            Languages = [new Language { Name = "English", Code = "en-US" }];
-            var langFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "lang");
-            if (Directory.Exists(langFolder))
-            {
-                foreach (var file in Directory.GetFiles(langFolder, "*.ini"))
-                {
-                    var values = File.ReadLines(file).Select(x => x.Split('=')).Where(x => x.Length == 2).ToLookup(x => x[0].Trim(), x => x[1].Trim());
-                    Languages.Add(new Language { Name = values["LanguageName"].FirstOrDefault() ?? Path.GetFileNameWithoutExtension(file), Code = values["LanguageCode"].FirstOrDefault() ?? Path.GetFileNameWithoutExtension(file) });
-                }
-            }
-
+            ReadLanguages();
             ChangeColorCommand = new RelayCommand(_ => _eventAggregator.Publish(new ModalOpenEvent(new ColorSelectorViewModel(_eventAggregator, DataService))));
             Settings.PropertyChanged += OnSettingsChanged;
         }
@@ -46,7 +36,7 @@ namespace wellevia.ViewModels
 
         public Settings Settings => DataService.Data.Settings;
 
-        public List<Language> Languages { get; }
+        public List<Language> Languages { get; private set; } = [];
 
         public Language? SelectedLanguage
         {
@@ -77,6 +67,26 @@ namespace wellevia.ViewModels
         }
 
         public RelayCommand ChangeColorCommand { get; }
+
+        /// <summary>
+        /// Lists English and each lang/*.ini again, so a language file downloaded since shows up.
+        /// </summary>
+        internal void ReadLanguages()
+        {
+            var languages = new List<Language> { new() { Name = "English", Code = "en-US" } };
+            var langFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "lang");
+            if (Directory.Exists(langFolder))
+            {
+                foreach (var file in Directory.GetFiles(langFolder, "*.ini"))
+                {
+                    var values = File.ReadLines(file).Select(x => x.Split('=')).Where(x => x.Length == 2).ToLookup(x => x[0].Trim(), x => x[1].Trim());
+                    languages.Add(new Language { Name = values["LanguageName"].FirstOrDefault() ?? Path.GetFileNameWithoutExtension(file), Code = values["LanguageCode"].FirstOrDefault() ?? Path.GetFileNameWithoutExtension(file) });
+                }
+            }
+            Languages = languages;
+            OnPropertyChanged(nameof(Languages));
+            OnPropertyChanged(nameof(SelectedLanguage));
+        }
 
         private void OnSettingsChanged(object? sender, PropertyChangedEventArgs e)
         {

@@ -45,7 +45,7 @@ namespace wellevia.Views
         }
 
         /// <summary>
-        /// Writes one '0' or '1' per expander in order, e.g. "1010" for General and Files expanded.
+        /// Writes one '0' or '1' per expander in order, e.g. "101" for General and Translation expanded.
         /// Assumes a SettingsViewModel was set before unloading.
         /// </summary>
         private void OnUnloaded(object sender, RoutedEventArgs e)

@@ -27,7 +27,7 @@ namespace wellevia.ViewModels
             _eventAggregator = eventAggregator;
             DataService = dataService;
 
-            ReadLanguages();
+            // The languages are read when the tab is shown, by ReadLanguages.
             ChangeColorCommand = new RelayCommand(_ => _eventAggregator.Publish(new ModalOpenEvent(new ColorSelectorViewModel(_eventAggregator, DataService))));
             Settings.PropertyChanged += OnSettingsChanged;
         }

@@ -127,8 +127,10 @@ namespace wellevia
             }
             catch (Exception ex)
             {
-                // A startup failure is logged and swallowed, and the app keeps running.
+                // A startup failure is logged and ends the process, which would otherwise go on
+                // with no window and keep later launches from starting.
                 _log.Error("Unexpected error during startup", ex);
+                Environment.Exit(1);
             }
         }
 

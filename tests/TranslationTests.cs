@@ -46,6 +46,13 @@ namespace wellevia.Tests
             Assert.Equal("Hello=[fr] Hello", File.ReadAllText(target));
             Assert.Equal(TabType.Translation, host.Main.SelectedTab.Type);
             Assert.False(host.Main.HasUnsavedChanges);
+
+            // A source that exists but cannot be read leaves the target as it was.
+            using (File.Open(source, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                await host.UntilIdle(() => host.Events.Publish(new ProcessArgsEvent(["-sfile", source, "-tfile", target, "-scode", "en", "-tcode", "fr"])));
+            }
+            Assert.Equal("Hello=[fr] Hello", File.ReadAllText(target));
         }
 
         [Fact]

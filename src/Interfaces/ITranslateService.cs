@@ -13,7 +13,10 @@ namespace wellevia.Interfaces
     {
         void OpenFile(string file, bool isSource);
 
-        void SaveToFile(string file, bool isSource);
+        /// <summary>
+        /// Result reports whether the file was written.
+        /// </summary>
+        bool SaveToFile(string file, bool isSource);
 
         string SourceTranslationFile { get; set; }
 

@@ -152,6 +152,8 @@ namespace wellevia.Services
 				if (File.Exists(e.SourceFile))
 				{
 					OpenFile(e.SourceFile, true);
+					// A source that could not be read leaves the target file untouched.
+					if (SourceTranslationFile == null) { return false; }
 				}
 				else
 				{
@@ -162,6 +164,7 @@ namespace wellevia.Services
 				if (File.Exists(e.TargetFile))
 				{
 					OpenFile(e.TargetFile, false);
+					if (TargetTranslationFile == null) { return false; }
 				}
 				else
 				{
@@ -189,8 +192,7 @@ namespace wellevia.Services
 
 				await Translate();
 				// Called even when the target file is missing, so the file gets created.
-				SaveToFile(e.TargetFile, false);
-				return true;
+				return SaveToFile(e.TargetFile, false);
 			}
 			catch (Exception ex)
 			{
@@ -261,9 +263,9 @@ namespace wellevia.Services
 							var splitCommentLine = currentLine.Split(' ');
 							var firstValue = splitCommentLine[0];
 							// A target comment goes to the first source comment starting with the
-							// same first word, so several comments sharing a first word all feed
-							// one item.
-							var comment = TranslationItems.FirstOrDefault(x => x.SourceValue != null && x.SourceValue.StartsWith(firstValue));
+							// same first word that has no target yet, so several comments sharing a
+							// first word fill the source comments in order.
+							var comment = TranslationItems.FirstOrDefault(x => x.TargetValue == null && x.SourceValue != null && x.SourceValue.StartsWith(firstValue));
 							if (comment != null)
 							{
 								comment.TargetValue = currentLine;
@@ -291,10 +293,12 @@ namespace wellevia.Services
 			catch (Exception e)
 			{
 				_log.Error("Could not open file: " + file, e);
+				// A file that could not be read is not kept as the open file, so it is never saved over.
+				if (isSource) { SourceTranslationFile = null; } else { TargetTranslationFile = null; }
 			}
 		}
 
-		public void SaveToFile(string file, bool isSource)
+		public bool SaveToFile(string file, bool isSource)
 		{
 			try
 			{
@@ -333,10 +337,12 @@ namespace wellevia.Services
 				}
 				// Trailing line breaks are cut, so the file ends without a final newline.
 				File.WriteAllText(file, sb.ToString().TrimEnd('\r', '\n'), Encoding.UTF8);
+				return true;
 			}
 			catch (Exception e)
 			{
 				_log.Error("Could not save file: " + file, e);
+				return false;
 			}
 		}
 

@@ -2,6 +2,7 @@ using wellevia.Converters;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
 
 namespace wellevia.Services
 {
@@ -16,6 +17,9 @@ namespace wellevia.Services
 		internal static string LanguageCode
 		{
 			get { return _languageCode; }
+			// The setter and GetValue take the same lock, since update checks read texts from a
+			// background thread.
+			[MethodImpl(MethodImplOptions.Synchronized)]
 			set
 			{
 				_languageCode = value;
@@ -26,6 +30,7 @@ namespace wellevia.Services
 			}
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		internal static string GetValue(string key)
 		{
 			if (_dictionary == null)

@@ -146,8 +146,10 @@ namespace wellevia.ViewModels
                 SaveAs(isSource);
                 return;
             }
-            _translateService.SaveToFile(file, isSource);
-            HasChanges = false;
+            if (_translateService.SaveToFile(file, isSource))
+            {
+                HasChanges = false;
+            }
         }
 
         private void SaveAs(bool isSource)

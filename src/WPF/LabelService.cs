@@ -42,10 +42,10 @@ namespace wellevia.WPF
                 // Measuring with infinite space gives the size the content wants when nothing
                 // constrains it.
                 label.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-                // Check if there is vertical trimming:
-                if (label.DesiredSize.Height < label.ActualHeight)
+                // Check if there is vertical trimming (the desired size includes the margin):
+                if (label.ActualHeight < label.DesiredSize.Height - label.Margin.Top - label.Margin.Bottom)
                 {
-                    SetIsTextTrimmed(label, false);
+                    SetIsTextTrimmed(label, true);
                     return;
                 }
                 // Check if there is horizontal trimming:

@@ -42,14 +42,16 @@ namespace wellevia.WPF
                 // Measuring with infinite space gives the size the text wants when nothing
                 // constrains it.
                 textBlock.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-                // Check if there is vertical trimming:
-                if (textBlock.DesiredSize.Height < textBlock.ActualHeight)
+                // Check if there is vertical trimming (the desired size includes the margin):
+                if (textBlock.ActualHeight < textBlock.DesiredSize.Height - textBlock.Margin.Top - textBlock.Margin.Bottom)
                 {
-                    SetIsTextTrimmed(textBlock, false);
+                    SetIsTextTrimmed(textBlock, true);
                     return;
                 }
                 // Check if there is horizontal trimming:
-                var isTextTrimmed = textBlock.ActualWidth < textBlock.DesiredSize.Width - textBlock.Margin.Left;
+                // Wrapping text is measured as one line here, so only text that does not wrap can
+                // be trimmed horizontally.
+                var isTextTrimmed = textBlock.TextWrapping == TextWrapping.NoWrap && textBlock.ActualWidth < textBlock.DesiredSize.Width - textBlock.Margin.Left;
                 // Example: ActualWidth 100, desired width 130, left margin 10 gives 100 < 120, so
                 // the flag is true.
                 SetIsTextTrimmed(textBlock, isTextTrimmed);

@@ -62,8 +62,10 @@ namespace wellevia.WPF
             if (e.DataObject.GetDataPresent(DataFormats.Text))
             {
                 var textData = e.DataObject.GetData(DataFormats.Text) as string;
-                // Only the pasted text is tested here, not the text it would produce.
-                if (!Regex.IsMatch(textData, pattern))
+                // As with typing, the text as it would be after the paste is tested.
+                var newText = textBox.Text.Remove(textBox.SelectionStart, textBox.SelectionLength)
+                                          .Insert(textBox.SelectionStart, textData);
+                if (!Regex.IsMatch(newText, pattern))
                 {
                     e.CancelCommand();
                 }

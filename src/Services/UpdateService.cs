@@ -30,10 +30,10 @@ internal class UpdateService(ILogger log, IEventAggregator eventAggregator, IDat
 
             try
             {
-                var responsePentagon = await GetProductUpdateResponse("bttool_auto", _rsaService.IsLicensed ? _rsaService.LicenseData?.Email : string.Empty);
-                if (responsePentagon != null)
+                var productXml = await GetProductUpdateResponse("bttool_auto", _rsaService.IsLicensed ? _rsaService.LicenseData?.Email : string.Empty);
+                if (productXml != null)
                 {
-                    var product = GetProductFromXml(responsePentagon);
+                    var product = GetProductFromXml(productXml);
                     if (product != null)
                     {
                         NewVersionAvailable = new Version(product.Version).CompareTo(new Version(_utilsService.CurrentVersion)) > 0;
@@ -60,10 +60,10 @@ internal class UpdateService(ILogger log, IEventAggregator eventAggregator, IDat
 
         await Task.Run(async () =>
         {
-            var responsePentagon = await GetProductUpdateResponse(_utilsService.CurrentProductCode, _rsaService.IsLicensed ? _rsaService.LicenseData?.Email : string.Empty);
-            if (responsePentagon != null)
+            var productXml = await GetProductUpdateResponse(_utilsService.CurrentProductCode, _rsaService.IsLicensed ? _rsaService.LicenseData?.Email : string.Empty);
+            if (productXml != null)
             {
-                var product = GetProductFromXml(responsePentagon);
+                var product = GetProductFromXml(productXml);
                 if (product != null)
                 {
                     foreach (var item in product.Items)
@@ -236,8 +236,8 @@ internal class UpdateService(ILogger log, IEventAggregator eventAggregator, IDat
             using (var sr = new StreamReader(file))
             {
                 var line = sr.ReadLine();
-                var regex = System.Text.RegularExpressions.Regex.Match(line ?? _noVersion, @"\d+(?:\.\d+)+");
-                return regex.Success ? regex.Value : _noVersion;
+                var match = System.Text.RegularExpressions.Regex.Match(line ?? _noVersion, @"\d+(?:\.\d+)+");
+                return match.Success ? match.Value : _noVersion;
             }
         }
         catch
@@ -257,8 +257,8 @@ internal class UpdateService(ILogger log, IEventAggregator eventAggregator, IDat
                     var line = sr.ReadLine();
                     if (line.IndexOf("https://vendor.example/pdfversion__") > 0)
                     {
-                        var regex = System.Text.RegularExpressions.Regex.Match(line ?? _noVersion, @"__\d+(?:\.\d+)+__");
-                        return regex.Success ? regex.Value.Replace("__", string.Empty) : _noVersion;
+                        var match = System.Text.RegularExpressions.Regex.Match(line ?? _noVersion, @"__\d+(?:\.\d+)+__");
+                        return match.Success ? match.Value.Replace("__", string.Empty) : _noVersion;
                     }
                 }
             }

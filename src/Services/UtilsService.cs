@@ -153,10 +153,10 @@ internal class UtilsService : IUtilsService
 
     private void OnOpenHelpEvent(OpenHelpEvent e)
     {
-        var dir = Path.Combine(CurrentFolder, "bttool.pdf");
-        if (File.Exists(dir))
+        var userManualFile = Path.Combine(CurrentFolder, "bttool.pdf");
+        if (File.Exists(userManualFile))
         {
-            Execute(dir);
+            Execute(userManualFile);
         }
         else
         {

@@ -84,10 +84,10 @@ namespace wellevia.Views
             var from = value ? -1 : 1;
             var to = value ? 1 : -1;
 
-            var scaleTransVar = new ScaleTransform();
-            CarButton.RenderTransform = scaleTransVar;
-            var doubleXanimationn = new DoubleAnimation(from, to, new Duration(TimeSpan.FromMilliseconds(500)));
-            scaleTransVar.BeginAnimation(ScaleTransform.ScaleXProperty, doubleXanimationn, HandoffBehavior.SnapshotAndReplace);
+            var scaleTransform = new ScaleTransform();
+            CarButton.RenderTransform = scaleTransform;
+            var scaleXAnimation = new DoubleAnimation(from, to, new Duration(TimeSpan.FromMilliseconds(500)));
+            scaleTransform.BeginAnimation(ScaleTransform.ScaleXProperty, scaleXAnimation, HandoffBehavior.SnapshotAndReplace);
         }
 
         private void Animate(double from, double to, double carSpeedRatio, double tiresSpeedRatio)

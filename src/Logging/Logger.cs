@@ -147,16 +147,14 @@ namespace wellevia.Logging
 
         private void AddToQueue(string message, string messageType, string memberClass, string memberName, int lineNumber)
         {
-            BlockingCollection<string> logQueue = _logQueue;
             // Only the caller file name without folder or extension is kept, e.g. "C:\src\Main.cs"
             // becomes "Main".
-            _ = logQueue.TryAdd($"{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss,fffzzz")} [{_pid}] [{messageType}] [{Path.GetFileNameWithoutExtension(memberClass)}] [{memberName}] [{lineNumber}] {message}");
+            _ = _logQueue.TryAdd($"{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss,fffzzz")} [{_pid}] [{messageType}] [{Path.GetFileNameWithoutExtension(memberClass)}] [{memberName}] [{lineNumber}] {message}");
         }
 
         private void AddToQueue(string message, string messageType)
         {
-            BlockingCollection<string> logQueue = _logQueue;
-            _ = logQueue.TryAdd($"{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss,fffzzz")} [{_pid}] [{messageType}] {message}");
+            _ = _logQueue.TryAdd($"{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss,fffzzz")} [{_pid}] [{messageType}] {message}");
         }
 
         /// <summary>

@@ -361,10 +361,10 @@ namespace wellevia.Services
 					var url = $"https://translate.googleapis.com/translate_a/single?client={dict}&sl={inputLanguageCode}&tl={outputLanguageCode}&q={encodedString}&dt=t&dj=1";
 					using (var response = await _httpClient.GetAsync(url))
 					{
-						if (response.IsSuccessStatusCode == true)
+						if (response.IsSuccessStatusCode)
 						{
-							var o = await response.Content.ReadAsStringAsync();
-							if (o != null)
+							var responseText = await response.Content.ReadAsStringAsync();
+							if (responseText != null)
 							{
 								List<string> translationSentences = new List<string>();
 								int searchStartIndex = 0;
@@ -373,10 +373,10 @@ namespace wellevia.Services
 									// The reply is scanned as text, not parsed as JSON. Each
 									// "trans" segment is one sentence, and the sentences are
 									// joined in order; 9 is the length of the "trans" marker.
-									int startIndex = o.IndexOf("\"trans\":\"", searchStartIndex);
+									int startIndex = responseText.IndexOf("\"trans\":\"", searchStartIndex);
 									if (startIndex == -1) break;
-									int endIndex = o.IndexOf("\",\"orig\":", startIndex);
-									string translationSentence = Regex.Unescape(o.Substring(startIndex + 9, endIndex - startIndex - 9));
+									int endIndex = responseText.IndexOf("\",\"orig\":", startIndex);
+									string translationSentence = Regex.Unescape(responseText.Substring(startIndex + 9, endIndex - startIndex - 9));
 									translationSentences.Add(translationSentence);
 									searchStartIndex = endIndex + 1;
 								}

@@ -77,10 +77,6 @@ namespace wellevia.Services
 			_httpClient = httpClient;
 			TranslationItems = new ObservableCollection<TranslationItem>();
 		}
-		~TranslateService()
-		{
-
-		}
 		public string SourceTranslationFile { get; set; }
 		public string SourceLanguageCode { get => _dataService.Data.Settings.SourceLanguageCode; set => _dataService.Data.Settings.SourceLanguageCode = value; }
 		public string TargetTranslationFile { get; set; }

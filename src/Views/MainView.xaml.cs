@@ -23,10 +23,6 @@ namespace wellevia.Views
             InitializeComponent();
         }
 
-        ~MainView()
-        {
-        }
-
         protected override void OnKeyDown(KeyEventArgs e)
         {
             if (e.Key == Key.F1)

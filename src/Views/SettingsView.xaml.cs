@@ -18,10 +18,6 @@ namespace wellevia.Views
             Unloaded += OnUnloaded;
         }
 
-        ~SettingsView()
-        {
-        }
-
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (e.NewValue is SettingsViewModel viewModel)

@@ -32,6 +32,13 @@ namespace wellevia.Tests
 
             Assert.False(page.HasChanges);
             Assert.Equal("; English\nHello=[de] Hello world. [de] How are you?\nBye=[de] Good bye\n\nKept=Bleib", File.ReadAllText(Path.Combine(host.Folder, "de.ini")).ReplaceLineEndings("\n"));
+
+            // A save as that cannot write keeps the changes marked unsaved.
+            page.ShowUntranslatedOnly = false;
+            page.Items.Last().TargetValue = "Bleiben";
+            host.Dialog.Paths.Enqueue(Path.Combine(host.Folder, "missing", "de.ini"));
+            page.SaveAsCommand.Execute("Target");
+            Assert.True(page.HasChanges);
         }
 
         [Fact]

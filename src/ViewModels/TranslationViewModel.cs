@@ -135,6 +135,7 @@ namespace wellevia.ViewModels
             {
                 _translateService.OpenFile(file, isSource);
                 Refresh();
+                HasChanges = false;
             }
         }
 
@@ -217,6 +218,7 @@ namespace wellevia.ViewModels
             await _translateService.TranslateCmd(options);
             _eventAggregator.Publish(new SetBusyStateEvent(false));
             Refresh();
+            HasChanges = false;
         }
 
         /// <summary>
@@ -229,7 +231,6 @@ namespace wellevia.ViewModels
             OnPropertyChanged(nameof(SourceLanguageCode));
             OnPropertyChanged(nameof(TargetLanguageCode));
             OnPropertyChanged(nameof(Items));
-            HasChanges = false;
         }
 
         private void OnTranslationItemsChanged(object? sender, NotifyCollectionChangedEventArgs e)
